@@ -184,9 +184,9 @@ namespace ExecutePed
                     targetHeading = Game.LocalPlayer.Character.Heading + 180.0f;
                 }
 
-                // A plain difference is used, so headings on either side of the 0/360 wrap, such
-                // as 355 against 5, never count as close here.
-                if (Math.Abs(ped.Heading - targetHeading) < 15.0f)
+                // The gap is taken across the 0/360 wrap, so headings on either side of it, such
+                // as 355 against 5, count as close here.
+                if (Math.Abs((ped.Heading - targetHeading + 540.0f) % 360.0f - 180.0f) < 15.0f)
                 {
                     break;
                 }
