@@ -99,11 +99,12 @@ namespace ExecutePed
         void Main_Tick(object sender, EventArgs e)
         {
             // Once the held person is gone or no longer alive and well, the handler detaches
-            // itself and resets the phone-call flag for the next hold.
+            // itself, resets the phone-call flag and lets go of the person for the next hold.
             if (!(Game.Exists(fucked)) || !(fucked.isAliveAndWell))
             {
                 policeCalled = false;
                 Tick -= new EventHandler(Main_Tick);
+                fucked = null;
             }
             else
             {
@@ -132,6 +133,7 @@ namespace ExecutePed
                             fucked.Task.FleeFromChar(Game.LocalPlayer.Character);
                         }
                     }                    
+                    fucked = null;
                 }
                 else
                 {
@@ -141,6 +143,7 @@ namespace ExecutePed
                         policeCalled = false;
                         fucked.Euphoria.BodyBalance.Start(1);
                         Tick -= new EventHandler(Main_Tick);                        
+                        fucked = null;
                     }
                     else Witness(Game.LocalPlayer.Character, fucked);
                 }
@@ -148,6 +151,9 @@ namespace ExecutePed
         }
         void ExecutePed()
         {
+            // One person is held at a time, so T does nothing until the watch on them ends.
+            if (fucked != null)
+                return;
             Ped ped = Game.LocalPlayer.GetTargetedPed();
             if (!(Game.Exists(ped)))
                 return;

@@ -58,9 +58,11 @@ namespace ExecutePed.Tests
             return new Ped("witness", type, new Vector3(0f, -10f, 0f), 0f);
         }
 
-        // Every end of the watch resets the flag, so a flag that stays set shows the watch has gone.
+        // Every end of the watch lets go of the person and resets the flag, so a flag that stays set
+        // shows the watch has gone.
         static void AssertWatchEnded(Main script)
         {
+            Assert.Null(script.fucked);
             script.policeCalled = true;
             script.RunFrame();
             Assert.True(script.policeCalled);
@@ -75,6 +77,13 @@ namespace ExecutePed.Tests
             Assert.Equal(180f, ped.Heading, 3);
             Assert.Equal("says PULL_GUN", player.LastAction);
             Assert.Equal("says GUN_RUN", ped.LastAction);
+
+            // T on a second person while one is held does nothing.
+            Ped second = new Ped("second", PedType.CivMale, new Vector3(0f, 3f, 0f), 180f);
+            Game.LocalPlayer.Target = second;
+            script.PressKey(Keys.T);
+            Assert.Same(ped, script.fucked);
+            Assert.Null(second.LastAction);
         }
 
         [Fact]
