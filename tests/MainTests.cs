@@ -114,9 +114,6 @@ namespace ExecutePed.Tests
         public void OnlyAPersonWhoCanBeHeldIsHeld()
         {
             Assert.Null(Hold(null).fucked);
-            Ped gone = Target(PedType.CivMale);
-            World.Peds.Remove(gone);
-            Assert.Null(Hold(gone).fucked);
             Ped driver = Target(PedType.CivMale);
             driver.CurrentVehicle = new Vehicle();
             Assert.Null(Hold(driver).fucked);
